@@ -13,18 +13,16 @@ namespace FileTransferExport
         }
         public bool CheckIfApplicationLogTableExists()
         {
-            var exist = false;
             try
             {
                 var sql = new SQLDatabaseWrapper(_connectionString);
                 sql.ExecuteQuery("SELECT TOP 1 log_id FROM [dbo].[application_error_log]");
-                exist = true;
+                return true;
             }
             catch (Exception)
             {
-                exist = false;
+                return false;
             }
-            return exist;
         }
         public bool CreateErrorLogTable()
         {
